@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class PauseMenu : MonoBehaviour
+{
+    [HideInInspector]
+    public bool isFinished;
+}

@@ -1,0 +1,5 @@
+public enum RacerMode
+{
+    Simple,
+    Realistic
+}
