@@ -107,6 +107,8 @@ public class RacerController : MonoBehaviour
 
     private void Update()
     {
+        CameraFOV();
+
         if (racerMode == RacerMode.Realistic)
         {
             if (Boost)
