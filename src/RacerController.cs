@@ -116,10 +116,9 @@ public class RacerController : MonoBehaviour
                 bp1.enabled = true;
                 bp2.enabled = true;
 
-                // Boost uses the power left over from the previous frame, so the first boosted
-                // frame still pushes with base power times 10; after that, maxPower is 10 times
-                // base and the push becomes 100 times base.
-                rigid.AddForce(transform.forward * maxPower * 10 * Time.deltaTime);
+                // The push comes from base power, as maxPower still holds the previous frame's
+                // value; only the wheels' torque takes the boosted maxPower.
+                rigid.AddForce(transform.forward * maxPowerTemp * 10 * Time.deltaTime);
                 maxPower = maxPowerTemp * 10;
             }
             else
@@ -127,7 +126,7 @@ public class RacerController : MonoBehaviour
                 bp1.enabled = false;
                 bp2.enabled = false;
 
-                rigid.AddForce(transform.forward * maxPower * Time.deltaTime);
+                rigid.AddForce(transform.forward * maxPowerTemp * Time.deltaTime);
                 maxPower = maxPowerTemp;
             }
 

@@ -65,6 +65,11 @@ public class GameTests
         Run(0.1f);
         Assert.True(racer.boostParticle1.emission.enabled && racer.boostParticle2.emission.enabled);
         Assert.Equal(2000, racer.maxPower);
+        // A held boost pushes with ten times base power: 2000 for 1/30 s on a mass of 100.
+        Rigidbody body = racer.GetComponent<Rigidbody>();
+        float speed = body.velocity.z;
+        Engine.Frame(1 / 60f);
+        Assert.Equal(speed + 2 / 3f, body.velocity.z, 3);
         racer.Boost = false;
         Run(0.1f);
         Assert.False(racer.boostParticle1.emission.enabled);
