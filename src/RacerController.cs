@@ -167,7 +167,7 @@ public class RacerController : MonoBehaviour
             {
                 // Lateral moves use Translate instead of forces, and line 381 resets the rotation
                 // so the car never turns.
-                rigid.transform.Translate(rigid.transform.right * Time.deltaTime * 5.3f);
+                rigid.transform.Translate(Vector3.right * Time.deltaTime * 5.3f);
                 // A raw quaternion with w fixed at 1 is used to lean the body; the lerp at line
                 // 382 then pulls it back towards the root's rotation at recoilSpeed.
                 carBody.rotation = new Quaternion(carBody.rotation.x, carBody.rotation.y, Mathf.Lerp(carBody.rotation.z, -recoilValue, Time.deltaTime), 1);
@@ -175,7 +175,7 @@ public class RacerController : MonoBehaviour
 
             if (steerInput < 0)
             {
-                rigid.transform.Translate(rigid.transform.right * Time.deltaTime * -5.3f);
+                rigid.transform.Translate(Vector3.right * Time.deltaTime * -5.3f);
                 carBody.rotation = new Quaternion(carBody.rotation.x, carBody.rotation.y, Mathf.Lerp(carBody.rotation.z, recoilValue, Time.deltaTime), 1);
             }
 

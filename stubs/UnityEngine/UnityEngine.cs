@@ -17,6 +17,7 @@ public class HideInInspector : Attribute
 public struct Vector3
 {
     public float x, y, z;
+    public static readonly Vector3 right = new Vector3(1, 0, 0);
 
     public Vector3(float x, float y, float z)
     {
