@@ -74,7 +74,7 @@ public class RacerController : MonoBehaviour
             }
 
             // Garage scenes show the car only, so its driving is turned off.
-            GetComponent<RacerController>().enabled = false;
+            enabled = false;
         }
     }
 
@@ -192,7 +192,7 @@ public class RacerController : MonoBehaviour
         }
         else
         {
-            mainCamera.fieldOfView = Mathf.Lerp(mainCamera.fieldOfView, 60, Time.deltaTime * 1);
+            mainCamera.fieldOfView = Mathf.Lerp(mainCamera.fieldOfView, 60, Time.deltaTime);
         }
     }
 
