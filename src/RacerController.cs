@@ -165,11 +165,11 @@ public class RacerController : MonoBehaviour
 
             if (steerInput > 0)
             {
-                // Lateral moves use Translate instead of forces, and line 381 resets the rotation
-                // so the car never turns.
+                // Lateral moves use Translate instead of forces, and the rotation reset below
+                // keeps the car from turning.
                 rigid.transform.Translate(Vector3.right * Time.deltaTime * 5.3f);
-                // A raw quaternion with w fixed at 1 is used to lean the body; the lerp at line
-                // 382 then pulls it back towards the root's rotation at recoilSpeed.
+                // A raw quaternion with w fixed at 1 is used to lean the body; the lerp below
+                // then pulls it back towards the root's rotation at recoilSpeed.
                 carBody.rotation = new Quaternion(carBody.rotation.x, carBody.rotation.y, Mathf.Lerp(carBody.rotation.z, -recoilValue, Time.deltaTime), 1);
             }
 
