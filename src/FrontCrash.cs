@@ -34,7 +34,7 @@ public class FrontCrash : MonoBehaviour
 
     private ScoreManager manager;
 
-    private int totalHealthTemp;
+    private int fullHealth;
 
     private Rigidbody rigid;
 
@@ -65,7 +65,7 @@ public class FrontCrash : MonoBehaviour
         }
 
         // Kept so ChargeHealth can restore the full upgraded health later.
-        totalHealthTemp = totalHealth;
+        fullHealth = totalHealth;
 
         // Grace period so that the low-speed check in Update does not wreck the car before it has
         // started moving.
@@ -233,7 +233,7 @@ public class FrontCrash : MonoBehaviour
     /// </summary>
     public void ChargeHealth()
     {
-        totalHealth = totalHealthTemp;
+        totalHealth = fullHealth;
         manager.playerHealthSlider.value = totalHealth;
     }
 }

@@ -25,7 +25,7 @@ public class RacerController : MonoBehaviour
     private ParticleSystem.EmissionModule bp1;
     private ParticleSystem.EmissionModule bp2;
 
-    private float maxPowerTemp;
+    private float basePower;
 
     public float[] speedUpgrades;
 
@@ -35,10 +35,10 @@ public class RacerController : MonoBehaviour
     public float recoilValue = 1;
     public float recoilSpeed = 3;
 
-    private float moveSpeedTemp;
+    private float baseSpeed;
 
     public bool isMobile = true;
-    private Quaternion rotationTemp;
+    private Quaternion startRotation;
 
     private Camera mainCamera;
 
@@ -96,12 +96,12 @@ public class RacerController : MonoBehaviour
         {
             // Base power is stored so boost can multiply it and later return it to normal without
             // the value growing.
-            maxPowerTemp = maxPower;
+            basePower = maxPower;
         }
         else
         {
-            moveSpeedTemp = moveSpeed;
-            rotationTemp = rigid.transform.rotation;
+            baseSpeed = moveSpeed;
+            startRotation = rigid.transform.rotation;
         }
     }
 
@@ -118,16 +118,16 @@ public class RacerController : MonoBehaviour
 
                 // The push comes from base power, as maxPower still holds the previous frame's
                 // value; only the wheels' torque takes the boosted maxPower.
-                rigid.AddForce(transform.forward * maxPowerTemp * 10 * Time.deltaTime);
-                maxPower = maxPowerTemp * 10;
+                rigid.AddForce(transform.forward * basePower * 10 * Time.deltaTime);
+                maxPower = basePower * 10;
             }
             else
             {
                 bp1.enabled = false;
                 bp2.enabled = false;
 
-                rigid.AddForce(transform.forward * maxPowerTemp * Time.deltaTime);
-                maxPower = maxPowerTemp;
+                rigid.AddForce(transform.forward * basePower * Time.deltaTime);
+                maxPower = basePower;
             }
 
             // Only colliders 0 and 1 steer and only 2 and 3 are driven, so the array needs at
@@ -150,7 +150,7 @@ public class RacerController : MonoBehaviour
             {
                 // Boost in simple mode uses the speed saved at Start, giving double the upgraded
                 // speed, for example 2 × 40 = 80.
-                rigid.AddForce(rigid.transform.forward * moveSpeedTemp * 2 * Time.deltaTime);
+                rigid.AddForce(rigid.transform.forward * baseSpeed * 2 * Time.deltaTime);
 
                 bp1.enabled = true;
                 bp2.enabled = true;
@@ -179,7 +179,7 @@ public class RacerController : MonoBehaviour
                 carBody.rotation = new Quaternion(carBody.rotation.x, carBody.rotation.y, Mathf.Lerp(carBody.rotation.z, recoilValue, Time.deltaTime), 1);
             }
 
-            rigid.transform.rotation = rotationTemp;
+            rigid.transform.rotation = startRotation;
             carBody.transform.rotation = Quaternion.Lerp(carBody.transform.rotation, transform.rotation, Time.deltaTime * recoilSpeed);
         }
     }
